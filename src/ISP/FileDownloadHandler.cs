@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Threading;
 
 namespace ISP
 {
@@ -10,6 +11,7 @@ namespace ISP
         private readonly string url;
         private readonly string filePath;
         private bool result;
+        private readonly ManualResetEvent completed = new ManualResetEvent(false);
 
         public event DownloadProgressChangedEventHandler DownloadProgressChanged;
         public event AsyncCompletedEventHandler DownloadFileCompleted;
@@ -43,6 +45,7 @@ namespace ISP
                     client.DownloadFileCompleted += WebClientDownloadCompleted;
                     Console.WriteLine("Downloading file:");
                     client.DownloadFileAsync(uri, filePath);
+                    completed.WaitOne();
 
                     return result && File.Exists(filePath);
                 }
@@ -63,8 +66,10 @@ namespace ISP
 
         private void WebClientDownloadCompleted(object sender, AsyncCompletedEventArgs args)
         {
+            result = !args.Cancelled && args.Error == null;
             if (DownloadFileCompleted != null)
                 DownloadFileCompleted(sender, args);
+            completed.Set();
         }
     }
 }

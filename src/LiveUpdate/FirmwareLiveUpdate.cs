@@ -22,7 +22,7 @@ namespace LiveUpdate
         {
             get
             {
-                return "http://updates.vendor.example:800/Release/DFS100/FW/";
+                return RaltaNor.Properties.Settings.Default.UpdateServerUrl + "FW/";
             }
         }
         public static string Version

@@ -18,7 +18,7 @@ namespace LiveUpdate
         {
             get
             {
-                return "http://updates.vendor.example:800/Release/DFS100/AP/";
+                return RaltaNor.Properties.Settings.Default.UpdateServerUrl + "AP/";
             }
         }
         public static string ToolVersion
