@@ -109,12 +109,13 @@ namespace RaltaNor.Tests
         public void Answer(Form dialog, DialogResult result)
         {
             OnUi(() => dialog.DialogResult = result);
+            WaitFor(() => !OnUi(() => dialog.Visible));
         }
 
         public void Dispose()
         {
             Form.BeginInvoke(new Action(Form.Close));
-            ui.Join();
+            Assert.True(ui.Join(20000), "the main window did not close");
             File.Delete(DeviceFile);
         }
     }

@@ -58,7 +58,6 @@ namespace RaltaNor.Tests
                     Form box = app.WaitForDialog("MessageBoxForm");
                     Assert.Equal("Error: update failed (" + setting + ")", App.MessageText(box));
                     app.Answer(box, DialogResult.OK);
-                    App.WaitFor(() => !box.Visible);
                 }
                 Assert.False(File.Exists(app.DeviceFile));
             }
