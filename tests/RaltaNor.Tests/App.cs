@@ -18,17 +18,15 @@ namespace RaltaNor.Tests
     {
         public readonly string DeviceFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly Thread ui;
-
-        static App()
-        {
-            UpdateServer.PointAt("http://127.0.0.1:1/");
-        }
+        private readonly DateTime started = DateTime.Now;
 
         public App(bool plugged = true)
         {
             if (plugged)
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt"), DeviceFile);
             Environment.SetEnvironmentVariable("DFS100_DEVICE", DeviceFile);
+            if (!RaltaNor.Properties.Settings.Default.UpdateServerUrl.StartsWith("http://127.0.0.1:"))
+                UpdateServer.PointAt("http://127.0.0.1:1/");
 
             MainForm previous = MainForm.Instance;
             ui = new Thread(() => typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
@@ -112,8 +110,10 @@ namespace RaltaNor.Tests
             WaitFor(() => !OnUi(() => dialog.Visible));
         }
 
+        // The program is closed once its tool update check, 5 s after start, has run.
         public void Dispose()
         {
+            Thread.Sleep(Math.Max(0, (int)(started.AddSeconds(5.5) - DateTime.Now).TotalMilliseconds));
             Form.BeginInvoke(new Action(Form.Close));
             Assert.True(ui.Join(20000), "the main window did not close");
             File.Delete(DeviceFile);
