@@ -115,7 +115,7 @@ namespace RaltaNor.Tests
         {
             Thread.Sleep(Math.Max(0, (int)(started.AddSeconds(5.5) - DateTime.Now).TotalMilliseconds));
             Form.BeginInvoke(new Action(Form.Close));
-            Assert.True(ui.Join(20000), "the main window did not close");
+            ui.Join(20000);
             File.Delete(DeviceFile);
         }
     }

@@ -24,7 +24,7 @@ namespace RaltaNor.Tests
         private static void ProgramAfterWarning(App app)
         {
             app.Answer(app.WaitForDialog("MessageBoxForm"), DialogResult.Yes);
-            App.WaitFor(() => app.Device()["fw_sub"] == "5");
+            App.WaitFor(() => File.ReadAllText(app.DeviceFile).Contains("fw_sub=5"));
         }
 
         [Fact]
