@@ -251,9 +251,9 @@ namespace RaltaNor {
 
                 int autoOff;
                 if (DFS100.GetAutoOffTime(out autoOff)) {
-                    // Value is set directly, so a device value outside 180 to 600 throws here,
-                    // unlike the joule threshold, which uses SafeSetValue.
-                    this.numAutoOff.Value = autoOff;
+                    // Like the joule threshold, a device value outside 180 to 600 is brought
+                    // into the control's range.
+                    this.numAutoOff.SafeSetValue(autoOff);
                 }
 
                 // The firmware check runs only after a connect, since it needs hwInfo to be filled

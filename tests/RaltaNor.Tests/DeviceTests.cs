@@ -19,9 +19,15 @@ namespace RaltaNor.Tests
                 Assert.Equal(300m, app.OnUi(() => ((NumericUpDown)App.Find(app.Form, "numAutoOff")).Value));
                 Assert.Equal("3.4", app.Form.FWVersion);
 
-                File.Delete(app.DeviceFile);
+                File.Move(app.DeviceFile, app.DeviceFile + ".unplugged");
                 App.WaitFor(() => app.Title == "MivoZa DFS100 (Device DISCONNECTED)");
                 Assert.Equal("", app.Form.FWVersion);
+
+                // A device whose auto-off lies outside the control's 180 to 600 s still connects.
+                File.WriteAllText(app.DeviceFile + ".unplugged", File.ReadAllText(app.DeviceFile + ".unplugged").Replace("auto_off=300", "auto_off=100"));
+                File.Move(app.DeviceFile + ".unplugged", app.DeviceFile);
+                App.WaitFor(() => app.Title.Contains("(Device CONNECTED)"));
+                Assert.Equal(180m, app.OnUi(() => ((NumericUpDown)App.Find(app.Form, "numAutoOff")).Value));
             }
         }
 
