@@ -57,10 +57,10 @@ namespace LiveUpdate
         public void CheckLatestVersionThread(String ignoreVersion)
         {
             lock (LiveUpdateLock.theLock)
+            using (WebClient client = new WebClient())
             {
                 string destFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-                WebClient client = new WebClient();
                 try
                 {
                     client.DownloadFile(FirmwareLiveUpdate.VersionUrl, destFilePath);

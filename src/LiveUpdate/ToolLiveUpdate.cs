@@ -59,12 +59,12 @@ namespace LiveUpdate
         public void CheckLatestVersionThread(String ignoreVersion)
         {
             lock (LiveUpdateLock.theLock)
+            using (WebClient client = new WebClient())
             {
                 if (Checked) return;
 
                 string destFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-                WebClient client = new WebClient();
                 try
                 {
                     client.DownloadFile(ToolLiveUpdate.VersionUrl, destFilePath);
