@@ -188,7 +188,7 @@ namespace RaltaNor {
 
         private DialogResult PromptToolUpdate(string version) {
             if (this.InvokeRequired) {
-                LiveUpdate.FirmwareLiveUpdate.PromptUpdateCallback d = new LiveUpdate.FirmwareLiveUpdate.PromptUpdateCallback(PromptToolUpdate);
+                LiveUpdate.ToolLiveUpdate.PromptUpdateCallback d = new LiveUpdate.ToolLiveUpdate.PromptUpdateCallback(PromptToolUpdate);
                 return (DialogResult)(this.Invoke(d, new object[] { version }));
             }
 
