@@ -45,7 +45,7 @@ namespace MivoZa
             this.labelCopyright.Visible = true;
         }
 
-        #region Assembly间接到属性访问器 - 重用该机器，以便方便从设计器中访问。
+        #region Assembly Attribute Accessors
 
         public string AssemblyCopyright
         {
